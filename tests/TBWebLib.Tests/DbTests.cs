@@ -133,16 +133,11 @@ namespace TBWebLib.Tests
             Assert.Contains("UserLogbook::AddLogAsync()-->", ErrLog().Substring(logged));
         }
 
-        private class ItemsPage : BasePageModel
-        {
-            public ItemsPage(IConfiguration configuration) : base("items", configuration) { }
-        }
-
         [Fact]
         public async Task PageActivityLogs()
         {
             UserLogbook.PrepareLogBook(db, db);
-            ItemsPage page = new ItemsPage(PageTests.Config()) { PageContext = Signed(User("u7", "Bob")) };
+            PageTests.ItemsPage page = new PageTests.ItemsPage(PageTests.Config()) { PageContext = Signed(User("u7", "Bob")) };
             await page.AddCreateLog(new string('x', 60), "new");
             await page.AddUpdateLog("A2", 5);
             await page.AddDeleteLog("A2", 5);

@@ -19,7 +19,7 @@ namespace TBWebLib.Tests
             return new ConfigurationBuilder().AddInMemoryCollection(data).Build();
         }
 
-        private class ItemsPage : BasePageModel
+        internal class ItemsPage : BasePageModel
         {
             public ItemsPage(IConfiguration configuration) : base("items", configuration) { }
         }
