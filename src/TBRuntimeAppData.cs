@@ -92,7 +92,7 @@ namespace TBWebLib
         public void Clear(string key)
         {
             string value;
-            if (Items.TryGetValue(key.ToLower(), out value) == true)
+            if (Items.TryGetValue(key, out value) == true)
             {
                 Items.Remove(key);
             }

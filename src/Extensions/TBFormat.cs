@@ -9,7 +9,7 @@ namespace TBWebLib.Extensions
             string format = "",
             CultureInfo cul = null)
         {
-            string dfm = string.IsNullOrEmpty(format) ? "0,0.00": format;
+            string dfm = string.IsNullOrEmpty(format) ? "#,0.00": format;
             if (value == 0.0M) return "";
                 
             return value.ToString(dfm, 

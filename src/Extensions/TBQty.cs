@@ -21,11 +21,11 @@ namespace TBWebLib.Extensions
                 decimal iQty1 = decimal.Floor(value / showUnitRate);
                 string sQty2 = Convert.ToInt32(value - (iQty1 * showUnitRate)).ToString("D");
                 value = decimal.Parse(Convert.ToInt64(iQty1).ToString("D") + "." + (sQty2.PadLeft(dBase, '0')));
+            }
 
-                if (minus == true)
-                {
-                    value = decimal.Negate(value);
-                }
+            if (minus == true)
+            {
+                value = decimal.Negate(value);
             }
 
             return value;
@@ -42,7 +42,7 @@ namespace TBWebLib.Extensions
             }
 
             int dBase = Convert.ToInt32(showUnitRate).ToString("D").Length;
-            string fStr = "0,0.";
+            string fStr = "#,0.";
             if (value > 0 && showUnitRate != 0.0M)
             {
                 decimal iQty1 = decimal.Floor(value / showUnitRate);
@@ -50,11 +50,11 @@ namespace TBWebLib.Extensions
                 string s = new string('0', dBase);
                 fStr += s;
                 value = decimal.Parse(Convert.ToInt64(iQty1).ToString("D") + "." + (sQty2.PadLeft(dBase, '0')));
+            }
 
-                if (minus == true)
-                {
-                    value = decimal.Negate(value);
-                }
+            if (minus == true)
+            {
+                value = decimal.Negate(value);
             }
             return TBFormat.FormatNumber(value, fStr, cul);
         }
