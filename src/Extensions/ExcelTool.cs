@@ -54,7 +54,7 @@ namespace TBWebLib.Extensions
                 c.Value = value;
             }
             c.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Right;
-            c.Style.NumberFormat.NumberFormatId = 40;        //"#,##0.00;[Red](#,##0.00)";
+            c.Style.NumberFormat.NumberFormatId = (int)XLPredefinedFormat.Number.Precision2WithSeparatorAndParensRed;        //"#,##0.00;[Red](#,##0.00)";
         }
 
         // SetCellNumberStr
@@ -79,10 +79,10 @@ namespace TBWebLib.Extensions
                 c.Value = amt;
             }
             c.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Right;
-            c.Style.NumberFormat.NumberFormatId = 40;        //"#,##0.00;[Red](#,##0.00)";
+            c.Style.NumberFormat.NumberFormatId = (int)XLPredefinedFormat.Number.Precision2WithSeparatorAndParensRed;        //"#,##0.00;[Red](#,##0.00)";
         }
 
-        // SetCellNumberTbQty
+        // SetCellNumberTBQty
         public static void SetCellNumberTBQty(IXLCell c, decimal value, int afterDecimal = 1)
         {
             if (value == 0.0M)
@@ -98,7 +98,7 @@ namespace TBWebLib.Extensions
             c.DataType = XLDataType.Number;
             c.Style.NumberFormat.Format = "#,##0." + strDC + ";[Red](#,##0." + strDC + ")";
             c.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Right;
-        }// SetCellNumberTbQty
+        }// SetCellNumberTBQty
 
         // SetCellNumberTBQtyStr
         public static void SetCellNumberTBQtyStr(IXLCell c, string value, int afterDecimal = 1)
