@@ -47,8 +47,7 @@ namespace TBWebLib.Extensions
             {
                 decimal iQty1 = decimal.Floor(value / showUnitRate);
                 string sQty2 = Convert.ToInt32(value - (iQty1 * showUnitRate)).ToString("D");
-                string s = new string('0', dBase);
-                fStr += s;
+                fStr += new string('0', dBase);
                 value = decimal.Parse(Convert.ToInt64(iQty1).ToString("D") + "." + (sQty2.PadLeft(dBase, '0')));
             }
 
