@@ -49,7 +49,7 @@ namespace TBWebLib
             }
             catch (Exception ex)
             {
-                TBLog.AddErrLog("QXRuntimeAppData()-->" + ex.Message);
+                TBLog.AddErrLog("TBRuntimeAppData()-->" + ex.Message);
             }
 
             FileVersionInfo cVersion = Process.GetCurrentProcess().MainModule.FileVersionInfo;
