@@ -6,6 +6,8 @@ namespace TBLib
     // TBLog: daily log files in the logs folder under the program's base directory
     public static class TBLog
     {
+        private static readonly object FileLock = new object();
+
         public static void AddErrLog(string text)
         {
             AddLog("err", text);
@@ -22,10 +24,11 @@ namespace TBLib
             {
                 string path = Path.Combine(AppContext.BaseDirectory, "logs");
                 Directory.CreateDirectory(path);
-                lock (typeof(TBLog))
+                DateTime now = DateTime.Now;
+                lock (FileLock)
                 {
-                    File.AppendAllText(Path.Combine(path, kind + DateTime.Now.ToString("yyyyMMdd") + ".log"),
-                        DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + text + Environment.NewLine);
+                    File.AppendAllText(Path.Combine(path, kind + now.ToString("yyyyMMdd") + ".log"),
+                        now.ToString("yyyy-MM-dd HH:mm:ss") + " " + text + Environment.NewLine);
                 }
             }
             catch (Exception)
